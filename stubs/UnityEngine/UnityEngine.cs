@@ -255,7 +255,12 @@ namespace UnityEngine {
 			if (info == null) {
 				return false;
 			}
-			info.Invoke(this, info.GetParameters().Length == 0 ? null : new[] { arg });
+			try {
+				info.Invoke(this, info.GetParameters().Length == 0 ? null : new[] { arg });
+			} catch (TargetInvocationException e) {
+				// As in Unity, a script's exception goes to the console and the frame goes on.
+				Console.Error.WriteLine(e.InnerException);
+			}
 			return true;
 		}
 
