@@ -110,7 +110,7 @@ namespace UnityEngine {
 			return Instantiate(original, ((Component) original).transform.position, Quaternion.identity);
 		}
 
-		// Clones the original's whole object: the scripts' public fields and enabled state are copied, the rest starts anew.
+		// Clones the original's whole object: each component's public fields and each script's enabled state are copied, the rest starts anew.
 		public static Object Instantiate(Object original, Vector3 position, Quaternion rotation) {
 			GameObject source = ((Component) original).gameObject;
 			GameObject clone = new GameObject(source.name);
