@@ -46,12 +46,12 @@ public class CarLeader : MonoBehaviour {
 
     void ScheduleRevert()
     {
-        needsReverse = true;
         GridMove current = GetComponent<GridMove>();
         if (!current.next)
         {
             return;
         }
+        needsReverse = true;
         while (current != null)
         {
             current.revert = true;
