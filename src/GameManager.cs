@@ -23,6 +23,8 @@ public class GameManager : MonoBehaviour {
 	// Use this for initialization
 	void Start () {
 		caughtPickups = 0;
+		canCatch = true;
+		currentPickups = 1;
 		maxSimultaneousPickups = maxPickups;
 		StartCoroutine ("SpawnPickup");
 		AudioSource.PlayClipAtPoint(startClip, Camera.main.transform.position);

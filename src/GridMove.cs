@@ -35,6 +35,10 @@ public class GridMove : MonoBehaviour {
 		}
 	}
 
+	void OnDestroy() {
+		totalCars--;
+	}
+
 	public void confirmPosition() {
 		transform.position = new Vector3(x * gridSize, y * gridSize, 0);
 	}

@@ -13,12 +13,8 @@ public class JobTests : IDisposable {
 	readonly TextWriter stdout = Console.Out, stderr = Console.Error;
 	readonly StringWriter sounds = new StringWriter(), log = new StringWriter();
 
+	// Each test starts its level after the one before, as Play again does: the scripts reset their own statics.
 	public JobTests() {
-		// A new run of the player: the scripts' statics as declared.
-		GridMove.totalCars = 0;
-		GridMove.stoppedCars = 0;
-		GameManager.canCatch = true;
-		GameManager.currentPickups = 1;
 		Console.SetOut(sounds);
 		Console.SetError(log);
 		Levels.Register();
@@ -205,20 +201,33 @@ public class JobTests : IDisposable {
 		Assert.EndsWith("sound: lose", sounds.ToString().Trim());
 	}
 
+	// A game lost while running, then one restarted with the field full of pickups: the next game still catches,
+	// spawns and changes sides as a first game does.
 	[Fact]
 	public void PlayAgain() {
 		CatchOneThenRunIntoPickup();
 		Hold("space", 1);
+		GameManager manager = All<GameManager>().Single();
+		manager.minSpawnTime = manager.maxSpawnTime = 0.01f;
 		Hold(null, 1);
 		Assert.Equal("PlayScene", Application.loadedLevelName);
 		Assert.EndsWith("Score: 0", Levels.Screen());
 		Hold("right", 12);
 		Hold("space", 1);
-		Hold(null, 1);
 		GridMove head = Head;
+		CarLeader leader = head.GetComponent<CarLeader>();
+		leader.minimumTime = leader.maxiumTime = 1;
+		manager = All<GameManager>().Single();
+		manager.minSpawnTime = manager.maxSpawnTime = 0.5f;
+		Pickups[0].transform.position = new Vector3(0, 2, 0);
+		Hold(null, 1);
 		Assert.Equal(new[] { 0, 0, 0, -1 }, new[] { head.x, head.y, head.next.x, head.next.y });
 		Assert.Equal(2, All<GridMove>().Length);
 		Assert.Equal(3, sounds.ToString().Split("sound: start").Length - 1);
+		Hold(null, 124);
+		Assert.EndsWith("Score: 1", Levels.Screen());
+		Assert.Equal(4, Pickups.Length);
+		Assert.NotSame(head, Head);
 	}
 
 	[Fact]

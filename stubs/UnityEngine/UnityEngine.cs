@@ -177,6 +177,7 @@ namespace UnityEngine {
 		}
 
 		internal void Remove() {
+			Message("OnDestroy", null, false);
 			Engine.objects.Remove(this);
 			destroyed = true;
 			foreach (Component component in components) {
