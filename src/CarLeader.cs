@@ -136,7 +136,6 @@ public class CarLeader : MonoBehaviour {
             current.StopAllCoroutines();
             while (current.moveDir.Count > 0)
             {
-                GridMove.Dir temp = current.moveDir[0];
                 current.moveDir.RemoveAt(0);
             }
             current.moveDir.Clear();
