@@ -38,7 +38,6 @@ public class CarMovement : MonoBehaviour {
 				SendMessage ("OnMoveLeft");
 				break;
 		}
-		Vector3 roundedPosition = new Vector3(Mathf.Round(transform.position.x), Mathf.Round (transform.position.y), 0);
 		Vector3 targetPosition = transform.position + ((Vector3) rigidbody2D.velocity).normalized;
 
 		yield return new WaitForSeconds(1 / movementSpeed);
